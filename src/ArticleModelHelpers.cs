@@ -16,26 +16,41 @@ namespace GALREVAN.Portal.Common
     /// </summary>
     public static class ArticleModelHelpers
     {
+        /// <summary>
+        /// The article's related categories
+        /// </summary>
         public static List<ArticleObjectRelation> GetRelatedCategories(this Article article)
         {
             return article.GetRelations(ArticleRelationType.Category);
         }
 
+        /// <summary>
+        /// The article's related articles
+        /// </summary>
         public static List<ArticleObjectRelation> GetRelatedArticles(this Article article)
         {
             return article.GetRelations(ArticleRelationType.Article);
         }
 
+        /// <summary>
+        /// The article's video links
+        /// </summary>
         public static List<ArticleObjectRelation> GetVideoLinks(this Article article)
         {
             return article.GetRelations(ArticleRelationType.VideoLink);
         }
 
+        /// <summary>
+        /// The article's links
+        /// </summary>
         public static List<ArticleObjectRelation> GetRelatedLinks(this Article article)
         {
             return article.GetRelations(ArticleRelationType.Link);
         }
 
+        /// <summary>
+        /// The article's news events
+        /// </summary>
         public static List<ArticleObjectRelation> GetRelatedEvents(this Article article)
         {
             return article.GetRelations(ArticleRelationType.Event);

@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Json;
+using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
@@ -143,7 +144,7 @@ namespace GALREVAN.NewsMng.Apis.Tests
             HttpRequestMessage request = new HttpRequestMessage(method, url);
             if (body != null)
             {
-                request.Content = new StringContent(body, System.Text.Encoding.UTF8, "application/json");
+                request.Content = new StringContent(body, Encoding.UTF8, "application/json");
             }
             HttpResponseMessage response = await _client.SendAsync(request);
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
