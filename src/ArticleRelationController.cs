@@ -478,7 +478,7 @@ namespace GALREVAN.NewsMng.Apis.Controllers.Article
                     RelatedEvents = events.Select(e => new ArticleObjectRelation
                     {
                         ObjectId = e.Id,
-                        RelationType = "Article-Event",
+                        RelationType = ArticleRelationType.Event,
                         RelatedObj2 = new RelatedObj()
                         {
                             ObjectId = e.Id.ToString(),
